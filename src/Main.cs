@@ -88,6 +88,9 @@ namespace Selrinor
 					}
 				}
 			}
+			if (ret != null && !theIncludeDeletedItems) {
+				ret = ret.Values.Where(item => !item.IsDeleted).ToDictionary(item => item.Name);
+			}
 			return ret;
 		}
 
