@@ -82,9 +82,13 @@ namespace Selrinor
 				}
 				foreach (Item item in nextPageItemsByName.Values) {
 					// When a name appears again on a later page, the entry from the earlier page
-					// is kept.
+					// is kept and the later page's version ids, which S3 lists after the newer
+					// ones, go before its own.
 					if (!ret.ContainsKey(item.Name)) {
 						ret.Add(item.Name, item);
+					}
+					else {
+						ret[item.Name].VersionIds = (item.VersionIds + " " + ret[item.Name].VersionIds).Trim();
 					}
 				}
 			}
@@ -108,6 +112,10 @@ namespace Selrinor
 			if (_keyMarker !=null) {
 				queryB.Append("&key-marker=");
 				queryB.Append(Uri.EscapeDataString(_keyMarker));
+			}
+			if (!String.IsNullOrEmpty(_versionIdMarker)) {
+				queryB.Append("&version-id-marker=");
+				queryB.Append(Uri.EscapeDataString(_versionIdMarker));
 			}
 			queryB.Append("&max-keys=");
 			// At most 500 entries per page; larger listings take more requests.
@@ -158,10 +166,12 @@ namespace Selrinor
 				}
 
 				// Markers are only overwritten when present, so a page without them keeps the
-				// previous values.
+				// previous values; a new key marker drops the old version id marker, which
+				// belongs to the old key marker.
 				nlist = xd.SelectNodes("//a:ListVersionsResult/a:NextKeyMarker", nsmgr);
 				if (nlist.Count > 0) {
 					_keyMarker = nlist[0].InnerText;
+					_versionIdMarker = null;
 				}
 				nlist = xd.SelectNodes("//a:ListVersionsResult/a:NextVersionIdMarker", nsmgr);
 				if (nlist.Count > 0) {

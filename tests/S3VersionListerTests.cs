@@ -10,12 +10,16 @@ using Xunit;
 public class S3VersionListerTests
 {
 	private const string PAGE1 = "<ListVersionsResult xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\">"
-		+ "<IsTruncated>true</IsTruncated><NextKeyMarker>2020/b.jpg</NextKeyMarker>"
+		+ "<IsTruncated>true</IsTruncated><NextKeyMarker>2020/a.jpg</NextKeyMarker><NextVersionIdMarker>v2</NextVersionIdMarker>"
 		+ "<Version><Key>2020/a.jpg</Key><VersionId>v2</VersionId><LastModified>2020-01-02T00:00:00.000Z</LastModified><ETag>\"e2\"</ETag><Size>20</Size></Version>"
-		+ "<Version><Key>2020/a.jpg</Key><VersionId>v1</VersionId><LastModified>2020-01-01T00:00:00.000Z</LastModified><ETag>\"e1\"</ETag><Size>10</Size></Version>"
 		+ "<DeleteMarker><Key>2020/a.jpg</Key><VersionId>v3</VersionId><LastModified>2020-01-03T00:00:00.000Z</LastModified></DeleteMarker>"
-		+ "<CommonPrefixes><Prefix>2020/sub/</Prefix></CommonPrefixes></ListVersionsResult>";
+		+ "</ListVersionsResult>";
+	// a.jpg's oldest version, on the page after the one that holds its newer ones.
 	private const string PAGE2 = "<ListVersionsResult xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\">"
+		+ "<IsTruncated>true</IsTruncated><NextKeyMarker>2020/sub/</NextKeyMarker>"
+		+ "<Version><Key>2020/a.jpg</Key><VersionId>v1</VersionId><LastModified>2020-01-01T00:00:00.000Z</LastModified><ETag>\"e1\"</ETag><Size>10</Size></Version>"
+		+ "<CommonPrefixes><Prefix>2020/sub/</Prefix></CommonPrefixes></ListVersionsResult>";
+	private const string PAGE3 = "<ListVersionsResult xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\">"
 		+ "<IsTruncated>false</IsTruncated>"
 		+ "<Version><Key>2020/b.jpg</Key><VersionId>null</VersionId><LastModified>2020-01-04T00:00:00.000Z</LastModified><ETag>\"eb\"</ETag><Size>5</Size><StorageClass>GLACIER</StorageClass></Version>"
 		+ "</ListVersionsResult>";
@@ -78,7 +82,7 @@ public class S3VersionListerTests
 
 	[Fact]
 	public void ListsAllPagesMergingVersionsInTimeOrder() {
-		using (FakeS3 server = new FakeS3(r => Tuple.Create(200, r.RawUrl.Contains("key-marker=") ? PAGE2 : PAGE1))) {
+		using (FakeS3 server = new FakeS3(r => Tuple.Create(200, r.RawUrl.Contains("key-marker=2020%2Fsub") ? PAGE3 : r.RawUrl.Contains("key-marker=") ? PAGE2 : PAGE1))) {
 			FError error = null;
 			Dictionary<string, Item> items = Lister(server, "/photos/2020/").GetItemsByName(true, null, ref error);
 
@@ -92,9 +96,10 @@ public class S3VersionListerTests
 			Assert.Equal("GLACIER", items["b.jpg"].StorageClass);
 			Assert.Equal(new DateTime(2020, 1, 4, 0, 0, 0, DateTimeKind.Utc), items["b.jpg"].FileLastModifiedUtc);
 
-			Assert.Equal(2, server.Requests.Count);
+			Assert.Equal(3, server.Requests.Count);
 			Assert.Equal("/photos/?versions&prefix=2020%2F&delimiter=%2F&max-keys=500", server.Requests[0].RawUrl);
-			Assert.Contains("&key-marker=2020%2Fb.jpg&", server.Requests[1].RawUrl);
+			Assert.Contains("&key-marker=2020%2Fa.jpg&version-id-marker=v2&", server.Requests[1].RawUrl);
+			Assert.Contains("&key-marker=2020%2Fsub%2F&max-keys=", server.Requests[2].RawUrl);
 			Assert.Contains("SignedHeaders=host;x-amz-content-sha256;x-amz-date,", server.Requests[0].Headers["Authorization"]);
 
 			items = Lister(server, "/photos/2020/").GetItemsByName(false, null, ref error);
