@@ -282,10 +282,10 @@ namespace Selrinor
 				// find latest item, set versionIds, isDeleted
 				foreach (string itemName in itemsByName.Keys) {
 					List<Item> itemsFound = itemsByName[itemName];
-					// Ascending by modification time, so the first entry is the earliest. It
-					// absorbs the version ids of all later entries, space-separated in time order,
-					// and takes IsDeleted from the latest. For example, v1 (put), v2 (delete)
-					// gives "v1 v2" with IsDeleted true.
+					// Ascending by modification time, so the first entry is the earliest. Each later
+					// entry takes the version ids gathered so far before its own, space-separated in
+					// time order, so the latest keeps its size, date, checksum, storage class and
+					// IsDeleted. For example, v1 (put), v2 (delete) gives "v1 v2" with IsDeleted true.
 					itemsFound.Sort((Item a, Item b) => a.FileLastModifiedUtc.CompareTo(b.FileLastModifiedUtc));
 					Item newestItem = null;
 					foreach (Item itemFound in itemsFound) {
@@ -293,13 +293,10 @@ namespace Selrinor
 							newestItem = itemFound;
 						}
 						else {
-							if (newestItem.VersionIds.Length == 0) {
-								newestItem.VersionIds = itemFound.VersionIds;
+							if (newestItem.VersionIds.Length != 0) {
+								itemFound.VersionIds = newestItem.VersionIds + " " + itemFound.VersionIds;
 							}
-							else {
-								newestItem.VersionIds = newestItem.VersionIds + " " + itemFound.VersionIds;
-							}
-							newestItem.IsDeleted = itemFound.IsDeleted;
+							newestItem = itemFound;
 						}
 					}
 

@@ -22,6 +22,8 @@ public class S3VersionListerTests
 	private const string PAGE3 = "<ListVersionsResult xmlns=\"http://s3.amazonaws.com/doc/2006-03-01/\">"
 		+ "<IsTruncated>false</IsTruncated>"
 		+ "<Version><Key>2020/b.jpg</Key><VersionId>null</VersionId><LastModified>2020-01-04T00:00:00.000Z</LastModified><ETag>\"eb\"</ETag><Size>5</Size><StorageClass>GLACIER</StorageClass></Version>"
+		+ "<Version><Key>2020/c.jpg</Key><VersionId>c2</VersionId><LastModified>2020-01-06T00:00:00.000Z</LastModified><ETag>\"ec2\"</ETag><Size>2</Size></Version>"
+		+ "<Version><Key>2020/c.jpg</Key><VersionId>c1</VersionId><LastModified>2020-01-05T00:00:00.000Z</LastModified><ETag>\"ec1\"</ETag><Size>1</Size></Version>"
 		+ "</ListVersionsResult>";
 
 	private class Refusing : OpDelegate
@@ -87,7 +89,7 @@ public class S3VersionListerTests
 			Dictionary<string, Item> items = Lister(server, "/photos/2020/").GetItemsByName(true, null, ref error);
 
 			Assert.Null(error);
-			Assert.Equal(new[] { "a.jpg", "b.jpg", "sub" }, new SortedSet<string>(items.Keys));
+			Assert.Equal(new[] { "a.jpg", "b.jpg", "c.jpg", "sub" }, new SortedSet<string>(items.Keys));
 			Assert.Equal("v1 v2 v3", items["a.jpg"].VersionIds);
 			Assert.True(items["a.jpg"].IsDeleted);
 			Assert.True(items["sub"].IsDirectory);
@@ -95,6 +97,11 @@ public class S3VersionListerTests
 			Assert.Equal("md5:eb", items["b.jpg"].Checksum);
 			Assert.Equal("GLACIER", items["b.jpg"].StorageClass);
 			Assert.Equal(new DateTime(2020, 1, 4, 0, 0, 0, DateTimeKind.Utc), items["b.jpg"].FileLastModifiedUtc);
+			// An item's size, date and checksum are its latest version's.
+			Assert.Equal("c1 c2", items["c.jpg"].VersionIds);
+			Assert.Equal(2UL, items["c.jpg"].FileSize);
+			Assert.Equal("md5:ec2", items["c.jpg"].Checksum);
+			Assert.Equal(new DateTime(2020, 1, 6, 0, 0, 0, DateTimeKind.Utc), items["c.jpg"].FileLastModifiedUtc);
 
 			Assert.Equal(3, server.Requests.Count);
 			Assert.Equal("/photos/?versions&prefix=2020%2F&delimiter=%2F&max-keys=500", server.Requests[0].RawUrl);
@@ -103,7 +110,7 @@ public class S3VersionListerTests
 			Assert.Contains("SignedHeaders=host;x-amz-content-sha256;x-amz-date,", server.Requests[0].Headers["Authorization"]);
 
 			items = Lister(server, "/photos/2020/").GetItemsByName(false, null, ref error);
-			Assert.Equal(new[] { "b.jpg", "sub" }, new SortedSet<string>(items.Keys));
+			Assert.Equal(new[] { "b.jpg", "c.jpg", "sub" }, new SortedSet<string>(items.Keys));
 		}
 	}
 
