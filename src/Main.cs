@@ -215,8 +215,7 @@ namespace Selrinor
 					item.FileLastModifiedUtc = modDateUTC;
 
 					string sizeString = xn["Size"].InnerText;
-					long s = Convert.ToInt64(sizeString);
-					item.FileSize = (ulong)s;
+					item.FileSize = (ulong)Convert.ToInt64(sizeString);
 
 					// Versions without a StorageClass element are reported as STANDARD.
 					string sc = "STANDARD";
@@ -317,8 +316,7 @@ namespace Selrinor
 		}
 		public static byte[] ComputeHash(byte[] data) {
 			using (var sha256 = new SHA256Managed()) {
-				var hash = sha256.ComputeHash(data);
-				return hash;
+				return sha256.ComputeHash(data);
 			}
 		}
 
@@ -431,10 +429,8 @@ namespace Selrinor
 			stringToSignB.Append(credScopeB.ToString());
 			stringToSignB.Append("\n");
 			// The canonical request is hashed and hex-encoded rather than signed directly.
-			String hashed = SHA256Hash.HashData(Encoding.UTF8.GetBytes(theCanonicalRequest));
-			stringToSignB.Append(hashed);
-			String ret = stringToSignB.ToString();
-			return ret;
+			stringToSignB.Append(SHA256Hash.HashData(Encoding.UTF8.GetBytes(theCanonicalRequest)));
+			return stringToSignB.ToString();
 		}
 		private String CanonicalRequest(HTTPConnection theConn, String theContentSHA256, ref String theSignedHeaders) {
 			StringBuilder crb = new StringBuilder();
@@ -513,8 +509,7 @@ namespace Selrinor
 			// HexEncode(Hash(RequestPayload))
 			crb.Append(theContentSHA256);
 
-			String ret2 = crb.ToString();
-			return ret2;
+			return crb.ToString();
 		}
 	}
 	
