@@ -376,8 +376,8 @@ namespace Selrinor
 			}
 
 			byte[] hash = null;
-			using (System.Security.Cryptography.HMACSHA256 sha256 = new System.Security.Cryptography.HMACSHA256(signingKey)) {
-				hash = sha256.ComputeHash(Encoding.UTF8.GetBytes(stringToSign));
+			using (System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(signingKey)) {
+				hash = hmac.ComputeHash(Encoding.UTF8.GetBytes(stringToSign));
 			}
 			string signatureString = Strings.HexStringWithBytes(hash);
 
@@ -394,23 +394,23 @@ namespace Selrinor
 			string initialKey = "AWS4" + _secretKey;
 
 			byte[] dateKey = null;
-			using (System.Security.Cryptography.HMACSHA256 sha256 = new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(initialKey))) {
-				dateKey = sha256.ComputeHash(Encoding.UTF8.GetBytes(theDateString));
+			using (System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(Encoding.UTF8.GetBytes(initialKey))) {
+				dateKey = hmac.ComputeHash(Encoding.UTF8.GetBytes(theDateString));
 			}
 
 			byte[] dateRegionKey = null;
-			using (System.Security.Cryptography.HMACSHA256 sha256 = new System.Security.Cryptography.HMACSHA256(dateKey)) {
-				dateRegionKey = sha256.ComputeHash(Encoding.UTF8.GetBytes(_regionName));
+			using (System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(dateKey)) {
+				dateRegionKey = hmac.ComputeHash(Encoding.UTF8.GetBytes(_regionName));
 			}
 
 			byte[] dateRegionServiceKey = null;
-			using (System.Security.Cryptography.HMACSHA256 sha256 = new System.Security.Cryptography.HMACSHA256(dateRegionKey)) {
-				dateRegionServiceKey = sha256.ComputeHash(Encoding.UTF8.GetBytes("s3"));
+			using (System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(dateRegionKey)) {
+				dateRegionServiceKey = hmac.ComputeHash(Encoding.UTF8.GetBytes("s3"));
 			}
 
 			byte[] signingKey = null;
-			using (System.Security.Cryptography.HMACSHA256 sha256 = new System.Security.Cryptography.HMACSHA256(dateRegionServiceKey)) {
-				signingKey = sha256.ComputeHash(Encoding.UTF8.GetBytes("aws4_request"));
+			using (System.Security.Cryptography.HMACSHA256 hmac = new System.Security.Cryptography.HMACSHA256(dateRegionServiceKey)) {
+				signingKey = hmac.ComputeHash(Encoding.UTF8.GetBytes("aws4_request"));
 			}
 			return signingKey;
 		}
@@ -490,21 +490,21 @@ namespace Selrinor
 			crb.Append("\n");
 			// SignedHeaders + '\n' +
 			StringBuilder signedHeadersB = new StringBuilder();
-			Boolean first = false;
+			Boolean pastFirst = false;
 			// Same sorted order as the canonical headers, joined with ';', for example
 			// "host;x-amz-date".
 			foreach (String sortedHeaderName in sortedHeaderNames) {
-				if (!first) {
-					first = true;
+				if (!pastFirst) {
+					pastFirst = true;
 				}
 				else {
 					signedHeadersB.Append(";");
 				}
 				signedHeadersB.Append(sortedHeaderName);
 			}
-			String ret = signedHeadersB.ToString();
-			theSignedHeaders = ret;
-			crb.Append(ret);
+			String signedHeaders = signedHeadersB.ToString();
+			theSignedHeaders = signedHeaders;
+			crb.Append(signedHeaders);
 			crb.Append("\n");
 			// HexEncode(Hash(RequestPayload))
 			crb.Append(theContentSHA256);
